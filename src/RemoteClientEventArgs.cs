@@ -1,0 +1,21 @@
+using System;
+
+namespace TcpClientSample
+{
+	/// <summary>
+	/// Remote client event arguments
+	/// </summary>
+	public class RemoteClientEventArgs : EventArgs
+	{
+		public string					message;
+		public int						bytes;
+
+		/// <summary>
+		/// ShowMessage passes message.Length, a character count, not the number of bytes received.
+		/// </summary>
+		public RemoteClientEventArgs(string message, int bytes) {
+			this.message = message;		// Text to display in ResponseTextBox
+			this.bytes = bytes;		// Length of the message text
+		}
+	}
+}
