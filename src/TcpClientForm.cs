@@ -137,6 +137,7 @@ namespace TcpClientSample {
 			// 
 			// TcpClientForm
 			// 
+			this.ClientSize = new System.Drawing.Size(240, 268);
 			this.Controls.Add(this.txtMessage);
 			this.Controls.Add(this.txtServerPort);
 			this.Controls.Add(this.lblServerPort);
