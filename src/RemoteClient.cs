@@ -100,6 +100,21 @@ namespace TcpClientSample {
 				// GetStream throws this when the client is not connected.
 				m_message = String.Format("Cannot connect to server: {0}", m_serverIp);
 				ShowMessage(m_message);
+				client.Close();
+				return;
+			}
+			catch (ArgumentOutOfRangeException) {
+				// IPEndPoint throws this for a port outside 0 to 65535.
+				m_message = "Invalid port entered - needs a number from 0 to 65535";
+				ShowMessage(m_message);
+				client.Close();
+				return;
+			}
+			catch (IOException sendError) {
+				// Write throws this when the server resets the connection before the send.
+				m_message = String.Format("Can't send to server: {0}\r\n{1}", m_serverIp, sendError.Message);
+				ShowMessage(m_message);
+				client.Close();
 				return;
 			}
 			catch (SocketException socketError) {
@@ -109,6 +124,7 @@ namespace TcpClientSample {
 				sb.Append( "Socket Error Code: " + socketError.ErrorCode.ToString() );
 				m_message = sb.ToString();
 				ShowMessage(m_message);
+				client.Close();
 				return;
 			}
 
@@ -117,7 +133,17 @@ namespace TcpClientSample {
 			byte[] receiveBytes = new byte[128];
 			// One Read of at most 128 bytes; a longer reply is only partly read, and 0 means the
 			// server closed without replying.
-			int totalBytesReceived = stm.Read(receiveBytes, 0, receiveBytes.Length);
+			int totalBytesReceived;
+			try {
+				totalBytesReceived = stm.Read(receiveBytes, 0, receiveBytes.Length);
+			}
+			catch (IOException readError) {
+				// Read throws this when the server resets the connection after the send.
+				m_message = String.Format("Can't read from server: {0}\r\n{1}", m_serverIp, readError.Message);
+				ShowMessage(m_message);
+				client.Close();
+				return;
+			}
 			// Decode only the bytes actually read, not the whole buffer.
 			string receiveString = Encoding.ASCII.GetString(receiveBytes, 0, totalBytesReceived);
 

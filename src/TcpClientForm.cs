@@ -171,9 +171,10 @@ namespace TcpClientSample {
 			cmdConnect.Enabled = false;
 			Cursor.Current = Cursors.WaitCursor;
 
-			// The port text must parse as an int; int.Parse throws FormatException otherwise,
-			// before any connection is tried.
-			RemoteClient client = new RemoteClient(ServerTextBox.Text, int.Parse(txtServerPort.Text));
+			// Port text that is not an int is passed on as -1, which the worker thread reports as an
+			// invalid port before any connection is tried.
+			int port;
+			RemoteClient client = new RemoteClient(ServerTextBox.Text, int.TryParse(txtServerPort.Text, out port) ? port : -1);
 
 			// Subscribe before SendMessage starts the worker thread, which raises myEvent for
 			// every status line.

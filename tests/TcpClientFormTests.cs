@@ -34,7 +34,7 @@ namespace TcpClientSample.Tests
 			return m_form.Controls.OfType<Button>().Single(button => button.Text == text);
 		}
 
-		void Connect(string serverIp, int port, string message) {
+		void Connect(string serverIp, object port, string message) {
 			m_serverIp.Text = serverIp;
 			m_serverPort.Text = port.ToString();
 			m_message.Text = message;
@@ -100,7 +100,7 @@ namespace TcpClientSample.Tests
 		}
 
 		[Fact]
-		public void ConnectReportsAnInvalidAddressAndARefusedPort() {
+		public void ConnectReportsAnInvalidAddressOrPortAndARefusedPort() {
 			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
 			listener.Start();
 			try {
@@ -113,11 +113,39 @@ namespace TcpClientSample.Tests
 				listener.Stop();
 			}
 
+			foreach (string port in new string[] { "70000", "not a port" }) {
+				m_response.Text = "";
+				Connect("127.0.0.1", port, "test");
+				WaitForResponse("Invalid port entered");
+				Assert.True(FindButton("Connect").Enabled);
+			}
+
 			m_response.Text = "";
 			Connect("127.0.0.1", FreePort(), "test");
 			WaitForResponse("Socket Error Code: ");
 			Assert.StartsWith("Can't connect to server: 127.0.0.1\r\n", m_response.Text);
 			Assert.DoesNotContain("Status: Connecting...", m_response.Text);
+		}
+
+		[Fact]
+		public void ConnectReportsAConnectionResetAfterTheSend() {
+			TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			ThreadPool.QueueUserWorkItem(delegate {
+				Socket socket = listener.AcceptSocket();
+				socket.Receive(new byte[128]);
+				// Closing with a zero linger time resets the connection.
+				socket.LingerState = new LingerOption(true, 0);
+				socket.Close();
+			});
+			try {
+				Connect("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, "test");
+				WaitForResponse("Can't read from server: 127.0.0.1\r\n");
+				Assert.DoesNotContain("Received", m_response.Text);
+			}
+			finally {
+				listener.Stop();
+			}
 		}
 
 		[Fact]
