@@ -14,15 +14,15 @@ namespace TcpClientSample {
 		private System.Windows.Forms.TextBox ResponseTextBox;
 		private System.Windows.Forms.TextBox ServerTextBox;
 		private System.Windows.Forms.MainMenu mainMenu1;
-		private System.Windows.Forms.MenuItem menuItem1;
+		private System.Windows.Forms.MenuItem menuFile;
 		private System.Windows.Forms.Button cmdClear;
 		private System.Windows.Forms.Button cmdConnect;
 		private System.Windows.Forms.Label lblCommand;
 		private System.Windows.Forms.TextBox txtServerPort;
 		private System.Windows.Forms.Label lblServerPort;
 		private System.Windows.Forms.TextBox txtMessage;
-		private System.Windows.Forms.MenuItem menuItem2;
-		private System.Windows.Forms.Label label1;
+		private System.Windows.Forms.MenuItem menuExit;
+		private System.Windows.Forms.Label lblServerIp;
 
 		#region Constructor, Destructor
 		public TcpClientForm()
@@ -52,11 +52,11 @@ namespace TcpClientSample {
 		{
 			this.cmdConnect = new System.Windows.Forms.Button();
 			this.ResponseTextBox = new System.Windows.Forms.TextBox();
-			this.label1 = new System.Windows.Forms.Label();
+			this.lblServerIp = new System.Windows.Forms.Label();
 			this.ServerTextBox = new System.Windows.Forms.TextBox();
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.menuFile = new System.Windows.Forms.MenuItem();
+			this.menuExit = new System.Windows.Forms.MenuItem();
 			this.cmdClear = new System.Windows.Forms.Button();
 			this.lblCommand = new System.Windows.Forms.Label();
 			this.txtServerPort = new System.Windows.Forms.TextBox();
@@ -68,7 +68,7 @@ namespace TcpClientSample {
 			this.cmdConnect.Location = new System.Drawing.Point(128, 244);
 			this.cmdConnect.Size = new System.Drawing.Size(108, 20);
 			this.cmdConnect.Text = "Connect";
-			this.cmdConnect.Click += new System.EventHandler(this.button1_Click);
+			this.cmdConnect.Click += new System.EventHandler(this.cmdConnect_Click);
 			// 
 			// ResponseTextBox
 			// 
@@ -78,11 +78,11 @@ namespace TcpClientSample {
 			this.ResponseTextBox.Size = new System.Drawing.Size(232, 164);
 			this.ResponseTextBox.Text = "";
 			// 
-			// label1
+			// lblServerIp
 			// 
-			this.label1.Location = new System.Drawing.Point(4, 8);
-			this.label1.Size = new System.Drawing.Size(116, 16);
-			this.label1.Text = "Server IP Address:";
+			this.lblServerIp.Location = new System.Drawing.Point(4, 8);
+			this.lblServerIp.Size = new System.Drawing.Size(116, 16);
+			this.lblServerIp.Text = "Server IP Address:";
 			// 
 			// ServerTextBox
 			// 
@@ -92,17 +92,17 @@ namespace TcpClientSample {
 			// 
 			// mainMenu1
 			// 
-			this.mainMenu1.MenuItems.Add(this.menuItem1);
+			this.mainMenu1.MenuItems.Add(this.menuFile);
 			// 
-			// menuItem1
+			// menuFile
 			// 
-			this.menuItem1.MenuItems.Add(this.menuItem2);
-			this.menuItem1.Text = "File";
+			this.menuFile.MenuItems.Add(this.menuExit);
+			this.menuFile.Text = "File";
 			// 
-			// menuItem2
+			// menuExit
 			// 
-			this.menuItem2.Text = "Exit";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuExit.Text = "Exit";
+			this.menuExit.Click += new System.EventHandler(this.menuExit_Click);
 			// 
 			// cmdClear
 			// 
@@ -144,7 +144,7 @@ namespace TcpClientSample {
 			this.Controls.Add(this.lblCommand);
 			this.Controls.Add(this.cmdClear);
 			this.Controls.Add(this.ServerTextBox);
-			this.Controls.Add(this.label1);
+			this.Controls.Add(this.lblServerIp);
 			this.Controls.Add(this.cmdConnect);
 			this.Controls.Add(this.ResponseTextBox);
 			this.MaximizeBox = false;
@@ -167,7 +167,7 @@ namespace TcpClientSample {
 		}
 		#endregion
 
-		private void button1_Click(object sender, System.EventArgs e) {
+		private void cmdConnect_Click(object sender, System.EventArgs e) {
 			cmdConnect.Enabled = false;
 			Cursor.Current = Cursors.WaitCursor;
 
@@ -205,7 +205,7 @@ namespace TcpClientSample {
 			txtMessage.Text = String.Empty;
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuExit_Click(object sender, System.EventArgs e)
 		{
 			Application.Exit();
 		}
