@@ -8,14 +8,14 @@ namespace TcpClientSample
 	public class RemoteClientEventArgs : EventArgs
 	{
 		public string					message;
-		public int						bytes;
+		public int						length;
 
 		/// <summary>
 		/// ShowMessage passes message.Length, a character count, not the number of bytes received.
 		/// </summary>
-		public RemoteClientEventArgs(string message, int bytes) {
+		public RemoteClientEventArgs(string message, int length) {
 			this.message = message;		// Text to display in ResponseTextBox
-			this.bytes = bytes;		// Length of the message text
+			this.length = length;		// Length of the message text
 		}
 	}
 }
