@@ -90,9 +90,8 @@ namespace TcpClientSample {
 				m_message += "Status: Connecting...";
 				ShowMessage(m_message);
 
-				string			sendMessage =  m_sendMessageText;
 				// ASCII encoding replaces characters above 127 with '?'; "test" becomes 4 bytes.
-				byte[]			sendBytes = Encoding.ASCII.GetBytes(sendMessage.ToCharArray());  
+				byte[]			sendBytes = Encoding.ASCII.GetBytes(m_sendMessageText);  
 				client.GetStream().Write(sendBytes, 0, sendBytes.Length);
 				stm = client.GetStream();
 			} 
